@@ -1,0 +1,4 @@
+namespace DevExpress.Office.Internal {
+	public interface IOfficeScrollbar {
+	}
+}
