@@ -33,7 +33,7 @@ namespace Tests
 
         public void Dispose()
         {
-            //KEEP Directory.Delete(dir, true);
+            Directory.Delete(dir, true);
         }
 
         private void Answer(object sender, CreateReportEventArgs e)
@@ -54,7 +54,7 @@ namespace Tests
 
         /// <summary>
         /// Position 1 (4000 x 1500 mm, 200 mm thick) with a circular hole, a point support, a
-        /// connection along its first edge, a point load and one load combination result;
+        /// connection along its first edge and a point load, calculated;
         /// Position 2 stays bare and uncalculated.
         /// </summary>
         private LoadCombinationResultViewModel BuildProject()
@@ -66,10 +66,8 @@ namespace Tests
             viewport.AddPointSupport(3000, 500);
             viewport.AddEgcoboxConnection(vm.SelectedPosition.BalconyPlate.Outline.GetEdge(0));
             viewport.AddPointLoad(2000, 1000);
-            var deflections = new Dictionary<int, DeflectionPointViewModel> { [1] = new DeflectionPointViewModel(0, 0, 2.5), [2] = new DeflectionPointViewModel(0, 0, -1.25) };
-            var reactions = new[] { new ReactionPointViewModel(0, 0, 12, -30, new[] { 1 }, new[] { 1 }), new ReactionPointViewModel(10, 0, -4, 20, new[] { 1 }, new[] { 1 }) };
-            var result = new LoadCombinationResultViewModel("LC 1", deflections, reactions);
-            viewport.LoadCombinationResults.Add(result);
+            vm.CalculatePositionCommand.Execute(null);
+            LoadCombinationResultViewModel result = viewport.LoadCombinationResults[0];
             return result;
         }
 
@@ -77,7 +75,7 @@ namespace Tests
         public void EachReportKindWritesWhatItLists()
         {
             LoadCombinationResultViewModel result = BuildProject();
-            string[] results = { "LC 1", result.MaxPosDeflection.Deflection, result.MaxNegDeflection.Deflection, result.MaxPosMoment.Moment,
+            string[] results = { result.Name, result.MaxPosDeflection.Deflection, result.MaxNegDeflection.Deflection, result.MaxPosMoment.Moment,
                 result.MaxNegMoment.Moment, result.MaxPosShearForce.ShearForce, result.MaxNegShearForce.ShearForce };
             string[] input = { "Node 2: (4000; 0), thickness 200 mm", "Circular, centre (1000; 750), diameter 400 mm", "Point support at (3000; 500)",
                 "edge 1 from (0; 0) to (4000; 0): continuous, height 200 mm, insulation normal, length 4000 mm", "Point load " + 1.ToString("0.00") + " kN at (2000; 1000)" };
@@ -106,7 +104,7 @@ namespace Tests
             Assert.Contains("Egcobox along edge 1 from (0; 0) to (4000; 0): length 4000 mm, height 200 mm", orderList);
             Assert.Contains("Position 2", orderList);
             Assert.Contains("Total length: 4000 mm", orderList);
-            Assert.DoesNotContain("LC 1", orderList);
+            Assert.DoesNotContain(result.Name, orderList);
         }
 
         [Fact]

@@ -102,7 +102,7 @@ namespace TelvoZo.Egcobox.UI.ViewModels
         /// </summary>
         private IEnumerable<LoadCombinationResultViewModel> GetResults(ProjectPosition position)
         {
-            return position == selectedPosition ? Viewport3DViewModel.LoadCombinationResults : null;
+            return results.TryGetValue(position, out PositionCalculationResult result) ? result.LoadCombinationResults : null;
         }
     }
 }

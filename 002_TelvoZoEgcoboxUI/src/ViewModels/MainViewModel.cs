@@ -42,6 +42,7 @@ namespace TelvoZo.Egcobox.UI.ViewModels
             clonePositionCommand = new RelayCommand(p => ClonePosition(), p => selectedPosition != null);
             ExitCommand = new RelayCommand(p => Exit());
             InitializeReportCommands();
+            InitializeCalculationCommands();
             foreach (string path in Enumerable.Reverse(ProgramSettings.Load().RecentFiles))
             {
                 recentFiles.Push(path);

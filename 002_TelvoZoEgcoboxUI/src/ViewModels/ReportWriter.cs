@@ -73,7 +73,7 @@ namespace TelvoZo.Egcobox.UI.ViewModels
                 }
                 // A full project report gives each position a page of its own.
                 if (i > 0 && kind == ReportKind.Project) Add(PageBreak, null);
-                Add(Subheading, "Position: " + position.Name);
+                Add(Heading, "Position: " + position.Name);
                 if (kind == ReportKind.Position || kind == ReportKind.Project) WriteInput(position);
                 WriteResults(position);
             }
@@ -184,7 +184,7 @@ namespace TelvoZo.Egcobox.UI.ViewModels
             var sb = new StringBuilder();
             foreach (var line in lines)
             {
-                sb.AppendLine(line.Item1 == PageBreak ? "\f" : line.Item1 == Plain ? line.Item2 : Environment.NewLine + line.Item2);
+                sb.AppendLine(line.Item1 == PageBreak ? "\f" : line.Item1 == Plain || sb.Length == 0 ? line.Item2 : Environment.NewLine + line.Item2);
             }
             return sb.ToString();
         }
@@ -199,7 +199,7 @@ namespace TelvoZo.Egcobox.UI.ViewModels
                     sb.AppendLine(@"\page");
                     continue;
                 }
-                sb.Append(line.Item1 == Heading ? @"{\b\fs32 " : line.Item1 == Subheading ? @"\par{\b\fs24 " : "{");
+                sb.Append(line.Item1 == Plain ? "{" : line.Item1 == Heading ? @"\par{\b\fs32 " : @"\par{\b\fs24 ");
                 foreach (char c in line.Item2)
                 {
                     // RTF escapes braces and backslashes, and gives other than ASCII as signed 16-bit \u codes.

@@ -251,6 +251,25 @@ namespace TelvoZo.Egcobox.UI.ViewModels
             set { SetProperty(ref showAllSupportReactions, value); }
         }
 
+        /// <summary>
+        /// Shows the results of the position, or none for null, with the first load combination.
+        /// </summary>
+        public void ShowResults(PositionCalculationResult results)
+        {
+            Fill(SectionResults, results?.SectionResults, nameof(SectionResults));
+            Fill(FiniteElements, results?.FiniteElements, nameof(FiniteElements));
+            Fill(LoadCombinationResults, results?.LoadCombinationResults, nameof(LoadCombinationResults));
+            SelectedSectionResult = null;
+            SelectedLoadCombinationResult = LoadCombinationResults.FirstOrDefault();
+        }
+
+        private void Fill<T>(ObservableCollection<T> list, IEnumerable<T> items, string propertyName)
+        {
+            list.Clear();
+            foreach (T item in items ?? new T[0]) list.Add(item);
+            OnPropertyChanged(propertyName);
+        }
+
         #endregion
 
         #region Outline nodes

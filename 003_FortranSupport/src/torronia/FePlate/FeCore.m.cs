@@ -358,7 +358,7 @@ namespace torronia.FePlate
       System.Boolean found;
       opcija = 0;
       ipol = 0;
-      i = *np;
+      i = *np + -1;
       i1 = 1;
       for (; i >= i1; i1 = i1 + 1)
       {
@@ -785,6 +785,7 @@ namespace torronia.FePlate
           {
             i = id[(dm + 1) * (i5 + -1) + lh - 1];
           }
+          if (i <= 0) { continue; }
           nn = 1;
           lp = *ll;
           i3 = 1;
@@ -923,8 +924,8 @@ namespace torronia.FePlate
       at2 = System.Math.Acos(*xl);
       at2 = at2 + pi2;
       if (System.Math.Abs(at2) < 1E-20D) { at2 = 0D; }
-      ca1 = System.Math.Cos(at2);
-      sa1 = System.Math.Sin(at2);
+      ca1 = -System.Math.Sin(*alfa);
+      sa1 = System.Math.Cos(*alfa);
       *sig = *xl * at1 * sig0xy * 2.0D + at1 * at1 * sig0y + *xl * *xl * sig0x;
       *(sig + 2) = -((sig0x - sig0y) * *xl * at1) - (at1 * at1 - *xl * *xl) * sig0xy;
       *(sig + 1) = sa1 * ca1 * sig0xy * 2.0D + sa1 * sa1 * sig0y + ca1 * ca1 * sig0x;
