@@ -8,12 +8,10 @@ using Xunit;
 
 namespace Tests
 {
-    // The settings file path is static, so tests that start a MainViewModel do not run side by side.
-    [Collection("ProgramSettings")]
     public class EgcoboxReportTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "EgcoboxReportTests" + Guid.NewGuid().ToString("N"));
-        private readonly MainViewModel vm = new MainViewModel();
+        private readonly MainViewModel vm;
         private readonly List<CreateReportEventArgs> requests = new List<CreateReportEventArgs>();
         private readonly List<string> proposedNames = new List<string>();
         private readonly List<string> errors = new List<string>();
@@ -24,6 +22,7 @@ namespace Tests
         {
             Directory.CreateDirectory(dir);
             ProgramSettings.FilePath = Path.Combine(dir, "Settings.xml");
+            vm = new MainViewModel();
             vm.CreatingReport += Answer;
             vm.CreatingDxf += Answer;
             vm.ErrorOccured += (s, e) => errors.Add(e.ErrorMsg);
