@@ -18,6 +18,7 @@ namespace Tests
         {
             Directory.CreateDirectory(dir);
             ProgramSettings.FilePath = Path.Combine(dir, "Settings.xml");
+            ProgramSettings.LicenceServerUrl = ProgramSettings.UpdateFeedUrl = null;
         }
 
         public void Dispose()
@@ -245,7 +246,7 @@ namespace Tests
             // An activation written into the settings by hand counts only if the server confirms it.
             ProgramSettings.Change(s => s.Activation = "typed by hand");
             Assert.False(licence.IsActivated);
-            ProgramSettings.Change(s => s.LicenceServerUrl = new Uri(InDir("missing.xml")).AbsoluteUri);
+            ProgramSettings.LicenceServerUrl = new Uri(InDir("missing.xml")).AbsoluteUri;
             registration.FinishCommand.Execute(null);
             Assert.Contains("could not be reached", registration.Message);
             Assert.False(licence.IsActivated);
@@ -263,12 +264,12 @@ namespace Tests
             Assert.False(standIn.IsUpdateAvailable);
 
             File.WriteAllText(InDir("feed.xml"), "<appcast><version>99.0</version><link>https://localhost/setup.exe</link><notes>New</notes></appcast>");
-            ProgramSettings.Change(s => s.UpdateFeedUrl = new Uri(InDir("feed.xml")).AbsoluteUri);
+            ProgramSettings.UpdateFeedUrl = new Uri(InDir("feed.xml")).AbsoluteUri;
             var newer = new UpdateInfoDialogViewModel();
             Assert.True(newer.IsUpdateAvailable);
             Assert.Equal("https://localhost/setup.exe", newer.DownloadUrl);
 
-            ProgramSettings.Change(s => s.UpdateFeedUrl = new Uri(InDir("missing.xml")).AbsoluteUri);
+            ProgramSettings.UpdateFeedUrl = new Uri(InDir("missing.xml")).AbsoluteUri;
             Assert.False(new UpdateInfoDialogViewModel().IsUpdateAvailable);
         }
     }

@@ -54,8 +54,8 @@ namespace DevExpress.Xpf.Bars
         // A button showing the item's content; a click executes the item's Command.
         internal T Commanded<T>(T button) where T : ButtonBase
             => button.Bind(ContentControl.ContentProperty, this, ContentProperty)
-                .Bind(ButtonBase.CommandProperty, this, CommandProperty)
-                .Bind(ButtonBase.CommandParameterProperty, this, CommandParameterProperty);
+                .Bind(ButtonBase.CommandParameterProperty, this, CommandParameterProperty)
+                .Bind(ButtonBase.CommandProperty, this, CommandProperty);
 
         // Replaces the logical child old by item (either may be null).
         internal void Adopt(object old, object item)

@@ -32,9 +32,10 @@ namespace DevExpress.Xpf.Ribbon
             var items = gallery?.Groups.OfType<GalleryItemGroup>().SelectMany(g => g.Items.OfType<GalleryItem>()) ?? Enumerable.Empty<GalleryItem>();
             foreach (var item in items)
             {
+                // The parameter is bound first, since the command asks CanExecute when it is set.
                 panel.Children.Add(new Button().Bind(ContentControl.ContentProperty, item, GalleryItem.CaptionProperty)
-                    .Bind(Button.CommandProperty, item, GalleryItem.CommandProperty)
-                    .Bind(Button.CommandParameterProperty, item, GalleryItem.CommandParameterProperty));
+                    .Bind(Button.CommandParameterProperty, item, GalleryItem.CommandParameterProperty)
+                    .Bind(Button.CommandProperty, item, GalleryItem.CommandProperty));
             }
             return panel;
         }

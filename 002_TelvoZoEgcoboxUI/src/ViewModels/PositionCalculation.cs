@@ -180,22 +180,22 @@ namespace TelvoZo.Egcobox.UI.ViewModels
             AddSections();
             var nodes = result.Nodes.ToDictionary(n => n.Id, n => new FiniteElementNodeViewModel(int.Parse(n.Id), n.X, n.Y));
             var elements = result.Elements.Select(e => new FiniteElementViewModel(e.NodeIds.Select(id => nodes[id])));
-            var held = new List<(Fe.Node Node, double Kv, double Kr, Vector2d Axis, List<int> SectionIds, int Group)>();
+            var held = new List<(Fe.Node Node, double Kv, double Kr, Vector2d Axis, List<int> SectionIds, int Group, string Unit)>();
             int group = 0;
             foreach (EgcoboxConnection c in position.EgcoboxConnections)
             {
                 group++;
                 foreach (var (node, t) in NodesOn(result, At(c, 0), At(c, c.Edge.Length)).Where(n => c.Sections.Any(s => n.T > s.From - tol && n.T < s.To + tol)))
                 {
-                    held.Add((node, kv * 1e3, kr, Axis(c.Edge), parts.Where(p => p.Connection == c && t > p.From - tol && t < p.To + tol).Select(p => p.Id).ToList(), group));
+                    held.Add((node, kv * 1e3, kr, Axis(c.Edge), parts.Where(p => p.Connection == c && t > p.From - tol && t < p.To + tol).Select(p => p.Id).ToList(), group, "kN/m"));
                 }
             }
             foreach (Support support in position.Supports)
             {
                 group++;
                 // A point support's value is its force in kN.
-                if (support is PointSupport p) held.Add((Nearest(result, p.Position), kv * meshSize, 0, new Vector2d(), new List<int>(), group));
-                else held.AddRange(NodesOn(result, ((LineSupport)support).StartPosition, ((LineSupport)support).EndPosition).Select(n => (n.Node, kv * 1e3, 0.0, new Vector2d(), new List<int>(), group)));
+                if (support is PointSupport p) held.Add((Nearest(result, p.Position), kv * meshSize, 0, new Vector2d(), new List<int>(), group, "kN"));
+                else held.AddRange(NodesOn(result, ((LineSupport)support).StartPosition, ((LineSupport)support).EndPosition).Select(n => (n.Node, kv * 1e3, 0.0, new Vector2d(), new List<int>(), group, "kN/m")));
             }
             Fe.LoadCaseResult rg = result.GetLoadCaseResult("G"), rq = result.GetLoadCaseResult("Q");
             var combinations = Combinations.Select(k =>
@@ -204,7 +204,7 @@ namespace TelvoZo.Egcobox.UI.ViewModels
                 var deflections = result.Nodes.ToDictionary(n => int.Parse(n.Id), n => new DeflectionPointViewModel(n.X, n.Y, value(n, r => r.DisplacementZ)));
                 var reactions = held.Select(h => new ReactionPointViewModel(h.Node.X, h.Node.Y,
                     h.Kr * (value(h.Node, r => r.RotationX) * h.Axis.X + value(h.Node, r => r.RotationY) * h.Axis.Y),
-                    -h.Kv * value(h.Node, r => r.DisplacementZ), h.SectionIds, new[] { h.Group }));
+                    -h.Kv * value(h.Node, r => r.DisplacementZ), h.SectionIds, new[] { h.Group }, h.Unit));
                 return new LoadCombinationResultViewModel(k.Name, deflections, reactions);
             });
             return new PositionCalculationResult(elements, sections, combinations);

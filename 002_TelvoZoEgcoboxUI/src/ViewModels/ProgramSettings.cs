@@ -31,14 +31,15 @@ namespace TelvoZo.Egcobox.UI.ViewModels
         public bool SurveyShown { get; set; }
 
         /// <summary>
-        /// Addresses of the licence server and of the update feed; when unset, the stand-ins
-        /// copied beside the program are used.
+        /// Addresses of the licence server and of the update feed, set by the program and not kept
+        /// in the user's file, so no edit of that file names another server; when unset, the
+        /// stand-ins copied beside the program are used.
         /// </summary>
-        public string LicenceServerUrl { get; set; }
-        public string UpdateFeedUrl { get; set; }
+        public static string LicenceServerUrl { get; set; }
+        public static string UpdateFeedUrl { get; set; }
 
-        public Uri LicenceServerUri => new Uri(LicenceServerUrl ?? Beside("LicenceServer", "registration.xml"));
-        public Uri UpdateFeedUri => new Uri(UpdateFeedUrl ?? Beside("UpdateFeed", "appcast.xml"));
+        public static Uri LicenceServerUri => new Uri(LicenceServerUrl ?? Beside("LicenceServer", "registration.xml"));
+        public static Uri UpdateFeedUri => new Uri(UpdateFeedUrl ?? Beside("UpdateFeed", "appcast.xml"));
 
         public static ProgramSettings Load()
         {

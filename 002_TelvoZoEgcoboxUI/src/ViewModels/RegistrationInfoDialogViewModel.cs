@@ -33,7 +33,7 @@ namespace TelvoZo.Egcobox.UI.ViewModels
                 {
                     return false;
                 }
-                var address = new UriBuilder(ProgramSettings.Load().LicenceServerUri);
+                var address = new UriBuilder(ProgramSettings.LicenceServerUri);
                 address.Query = "activation=" + Uri.EscapeDataString(activation);
                 try
                 {

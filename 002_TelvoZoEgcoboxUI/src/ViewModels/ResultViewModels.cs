@@ -169,8 +169,14 @@ namespace TelvoZo.Egcobox.UI.ViewModels
     /// </summary>
     public class ReactionPointViewModel
     {
-        public ReactionPointViewModel(double xValue, double yValue, double momentValue, double shearForceValue, IEnumerable<int> sectionIds, IEnumerable<int> groupIds)
+        private readonly string shearForceFormat;
+
+        /// <summary>
+        /// The shear force is per metre, except at a point support, whose unit is "kN".
+        /// </summary>
+        public ReactionPointViewModel(double xValue, double yValue, double momentValue, double shearForceValue, IEnumerable<int> sectionIds, IEnumerable<int> groupIds, string shearForceUnit = "kN/m")
         {
+            shearForceFormat = "0.00 " + shearForceUnit;
             XValue = xValue;
             YValue = yValue;
             MomentValue = momentValue;
@@ -189,7 +195,7 @@ namespace TelvoZo.Egcobox.UI.ViewModels
 
         public double ShearForceValue { get; }
 
-        public string ShearForce => ShearForceValue.ToString("0.00 kN/m", CultureInfo.CurrentCulture);
+        public string ShearForce => ShearForceValue.ToString(shearForceFormat, CultureInfo.CurrentCulture);
 
         public List<int> SectionIds { get; }
 

@@ -18,7 +18,7 @@ namespace TelvoZo.Egcobox.UI.ViewModels
             UpdateCommand = new RelayCommand(p => Process.Start(DownloadUrl), p => IsUpdateAvailable);
             try
             {
-                XElement feed = ProgramSettings.Request(ProgramSettings.Load().UpdateFeedUri);
+                XElement feed = ProgramSettings.Request(ProgramSettings.UpdateFeedUri);
                 AvailableVersion = new Version((string)feed.Element("version"));
                 DownloadUrl = (string)feed.Element("link");
                 ReleaseNotes = (string)feed.Element("notes");
