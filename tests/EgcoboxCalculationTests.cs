@@ -62,6 +62,8 @@ namespace Tests
             Assert.InRange(middle.MomentValue, -1.1 * q * 1.5 * 1.5 / 2, -0.9 * q * 1.5 * 1.5 / 2);
             Assert.InRange(middle.ShearForceValue, 0.9 * q * 1.5, 1.1 * q * 1.5);
             Assert.True(middle.IsEgcoboxSupportNode);
+            // SLS: (25 kN/m³ * 0.2 m + 4 kN/m²), so the two combinations differ by their factors alone.
+            Assert.Equal(q / 9, middle.MomentValue / AtMiddle(vp.LoadCombinationResults[1]).MomentValue, 2);
             DeflectionPointViewModel sag = vp.LoadCombinationResults[1].MaxNegDeflection;
             Assert.Equal(1500, sag.YValue, 3);
             Assert.Same(sag, vp.LoadCombinationResults[1].GetDeflection(vp.FiniteElements.SelectMany(e => e.Nodes)
@@ -88,6 +90,29 @@ namespace Tests
             Assert.True(AtMiddle(far).MomentValue < AtMiddle(near).MomentValue - 0.1);
             Assert.True(far.MaxNegDeflection.DeflectionValue < near.MaxNegDeflection.DeflectionValue);
             Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ConnectionAlongASlantedEdgeCarriesItsShareOfTheSlabPerMetre()
+        {
+            var vm = new MainViewModel();
+            vm.ErrorOccured += (s, e) => errors.Add(e.ErrorMsg);
+            vm.Initialize(null);
+            Viewport3DViewModel vp = vm.Viewport3DViewModel;
+            // A parallelogram: the slab's first edge turned to (0, 0)-(4000, 700), the free edge with it.
+            vp.SelectedNode = vp.Nodes[2];
+            vp.SelectedNode.YValue = 2200;
+            vp.SelectedNode = vp.Nodes[1];
+            vp.SelectedNode.YValue = 700;
+            vp.AddEgcoboxConnection(vm.SelectedPosition.BalconyPlate.Outline.GetEdge(0));
+            vm.CalculatePositionCommand.Execute(null);
+
+            Assert.Empty(errors);
+            // SLS self-weight: 25 kN/m³ * 0.2 m over the span across the edge, 1.5 m * cos(atan(700 / 4000)).
+            double v = 5 * 1.5 * Math.Cos(Math.Atan2(700, 4000));
+            var inner = vp.LoadCombinationResults[1].Reactions.Where(r => r.IsEgcoboxSupportNode && r.XValue > 1000 && r.XValue < 3000).ToList();
+            Assert.NotEmpty(inner);
+            Assert.All(inner, r => Assert.InRange(r.ShearForceValue / v, 0.85, 1.15));
         }
 
         [Fact]

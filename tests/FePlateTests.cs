@@ -82,6 +82,25 @@ namespace Tests
         }
 
         [Fact]
+        public void TurnedSpringsClampAStripLyingOffTheAxesLikeAClampedEdge()
+        {
+            // The strip of the first test, turned by 30°: springs along its edge at (0, 0)-(cos, sin)
+            // hold it, the rotational ones about that edge through Angle.
+            double a = Math.PI / 6, c = Math.Cos(a), s = Math.Sin(a);
+            Func<double, double, (double X, double Y)> at = (u, v) => (u * c - v * s, u * s + v * c);
+            var input = Plate(0, at(0, 0), at(B, 0), at(B, L), at(0, L));
+            input.Springs.Add(new Spring(3, 1E4 * D(0) / 1E6, at(0, 0), at(B, 0)));
+            input.Springs.Add(new Spring(4, 1E4 * D(0) / 100, at(0, 0), at(B, 0)) { Angle = a });
+            input.LoadCases.Add(new LoadCase("q", new Load(-1E-5)));
+
+            var result = Core.Calculate(input);
+
+            var free = result.Nodes.Where(n => Math.Abs(-n.X * s + n.Y * c - L) < 1).ToList();
+            Assert.NotEmpty(free);
+            Assert.All(free, n => Assert.InRange(result.GetLoadCaseResult(0).GetNodeResult(n.Id).DisplacementZ / (-1E-5 * Math.Pow(L, 4) / (8 * D(0))), 0.95, 1.05));
+        }
+
+        [Fact]
         public void DeflectionPast1000SetsTheWarningStatus()
         {
             var input = Strip(0.2);
@@ -98,7 +117,7 @@ namespace Tests
         public void PolygonOutlineWithCutOutsIsMeshedAroundThem()
         {
             var input = Plate(0.2, (1000, 1000), (4000, 1000), (4000, 2500), (2200, 3000), (1000, 3000));
-            input.PlateGeometry.Holes.Add((2000, 2000, 400));
+            input.PlateGeometry.Holes.Add((2000.7, 2000, 400.3));
             input.PlateGeometry.Cutouts.Add(new List<(double X, double Y)> { (3000, 1500), (3600, 1500), (3300, 2000) });
             input.Supports.Add(new Support(Support.Hinged, (4000, 2500), (2200, 3000)));
             input.Supports.Add(new Support(Support.Hinged, (1000, 1000), (4000, 1000)));
@@ -107,7 +126,7 @@ namespace Tests
             var result = Core.Calculate(input);
 
             Assert.Equal(PlateResultStatus.Ok, result.Status);
-            Assert.DoesNotContain(result.Nodes, n => Math.Sqrt(Math.Pow(n.X - 2000, 2) + Math.Pow(n.Y - 2000, 2)) < 399.99);
+            Assert.DoesNotContain(result.Nodes, n => Math.Sqrt(Math.Pow(n.X - 2000.7, 2) + Math.Pow(n.Y - 2000, 2)) < 400.29);
             Assert.DoesNotContain(result.Nodes, n => n.Y > 1500.01 && n.Y < 2000 - Math.Abs(n.X - 3300) * 5 / 3 - 0.01);
             var skewEdge = result.Nodes.Where(n => Math.Abs((n.X - 4000) * 500 + (n.Y - 2500) * 1800) < 100).ToList();
             Assert.InRange(skewEdge.Count, 8, 20);
@@ -118,7 +137,7 @@ namespace Tests
                 var p = e.NodeIds.Select(id => nodes[id]).ToArray();
                 return Enumerable.Range(0, p.Length).Sum(i => p[i].X * p[(i + 1) % p.Length].Y - p[(i + 1) % p.Length].X * p[i].Y) / 2;
             });
-            Assert.InRange(area, 5.4E6 - Math.PI * 400 * 400 - 5E4, 5.4E6 - Math.PI * 400 * 400 + 5E4);
+            Assert.InRange(area, 5.4E6 - Math.PI * 400.3 * 400.3 - 5E4, 5.4E6 - Math.PI * 400.3 * 400.3 + 5E4);
         }
 
         [Fact]

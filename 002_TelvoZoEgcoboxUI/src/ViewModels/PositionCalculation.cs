@@ -180,31 +180,32 @@ namespace TelvoZo.Egcobox.UI.ViewModels
             AddSections();
             var nodes = result.Nodes.ToDictionary(n => n.Id, n => new FiniteElementNodeViewModel(int.Parse(n.Id), n.X, n.Y));
             var elements = result.Elements.Select(e => new FiniteElementViewModel(e.NodeIds.Select(id => nodes[id])));
-            var held = new List<(Fe.Node Node, double Kv, double Kr, Vector2d Axis, List<int> SectionIds, int Group, string Unit)>();
+            var held = new List<(Fe.Node Node, List<(Fe.Node Node, double Weight)> Window, double Kv, double Kr, Vector2d Axis, List<int> SectionIds, int Group, string Unit)>();
             int group = 0;
             foreach (EgcoboxConnection c in position.EgcoboxConnections)
             {
                 group++;
-                foreach (var (node, t) in NodesOn(result, At(c, 0), At(c, c.Edge.Length)).Where(n => c.Sections.Any(s => n.T > s.From - tol && n.T < s.To + tol)))
+                foreach (var (node, window, t) in Windows(NodesOn(result, At(c, 0), At(c, c.Edge.Length)).Where(n => c.Sections.Any(s => n.T > s.From - tol && n.T < s.To + tol)).ToList()))
                 {
-                    held.Add((node, kv * 1e3, kr, Axis(c.Edge), parts.Where(p => p.Connection == c && t > p.From - tol && t < p.To + tol).Select(p => p.Id).ToList(), group, "kN/m"));
+                    held.Add((node, window, kv * 1e3, kr, Axis(c.Edge), parts.Where(p => p.Connection == c && t > p.From - tol && t < p.To + tol).Select(p => p.Id).ToList(), group, "kN/m"));
                 }
             }
             foreach (Support support in position.Supports)
             {
                 group++;
                 // A point support's value is its force in kN.
-                if (support is PointSupport p) held.Add((Nearest(result, p.Position), kv * meshSize, 0, new Vector2d(), new List<int>(), group, "kN"));
-                else held.AddRange(NodesOn(result, ((LineSupport)support).StartPosition, ((LineSupport)support).EndPosition).Select(n => (n.Node, kv * 1e3, 0.0, new Vector2d(), new List<int>(), group, "kN/m")));
+                if (support is PointSupport p) held.AddRange(Windows(new List<(Fe.Node, double)> { (Nearest(result, p.Position), 0) }).Select(n => (n.Node, n.Window, kv * meshSize, 0.0, new Vector2d(), new List<int>(), group, "kN")));
+                else held.AddRange(Windows(NodesOn(result, ((LineSupport)support).StartPosition, ((LineSupport)support).EndPosition)).Select(n => (n.Node, n.Window, kv * 1e3, 0.0, new Vector2d(), new List<int>(), group, "kN/m")));
             }
             Fe.LoadCaseResult rg = result.GetLoadCaseResult("G"), rq = result.GetLoadCaseResult("Q");
             var combinations = Combinations.Select(k =>
             {
                 Func<Fe.Node, Func<Fe.NodeResult, double>, double> value = (n, f) => k.G * f(rg.GetNodeResult(n.Id)) + k.Q * f(rq.GetNodeResult(n.Id));
                 var deflections = result.Nodes.ToDictionary(n => int.Parse(n.Id), n => new DeflectionPointViewModel(n.X, n.Y, value(n, r => r.DisplacementZ)));
+                Func<List<(Fe.Node Node, double Weight)>, Func<Fe.NodeResult, double>, double> mean = (window, f) => window.Sum(w => w.Weight * value(w.Node, f));
                 var reactions = held.Select(h => new ReactionPointViewModel(h.Node.X, h.Node.Y,
-                    h.Kr * (value(h.Node, r => r.RotationX) * h.Axis.X + value(h.Node, r => r.RotationY) * h.Axis.Y),
-                    -h.Kv * value(h.Node, r => r.DisplacementZ), h.SectionIds, new[] { h.Group }, h.Unit));
+                    h.Kr * (mean(h.Window, r => r.RotationX) * h.Axis.X + mean(h.Window, r => r.RotationY) * h.Axis.Y),
+                    -h.Kv * mean(h.Window, r => r.DisplacementZ), h.SectionIds, new[] { h.Group }, h.Unit));
                 return new LoadCombinationResultViewModel(k.Name, deflections, reactions);
             });
             return new PositionCalculationResult(elements, sections, combinations);
@@ -252,6 +253,22 @@ namespace TelvoZo.Egcobox.UI.ViewModels
         /// <summary>
         /// The mesh nodes on segment a-b with their distance from a, in order.
         /// </summary>
+        /// <summary>
+        /// Each node of a line with the nodes within two mesh sizes of it, weighted by their share of
+        /// the line's length: a mesh cut unevenly along a slanted edge spreads the spring forces
+        /// unevenly over its nodes, and their mean per metre is what the line carries there.
+        /// </summary>
+        private List<(Fe.Node Node, List<(Fe.Node Node, double Weight)> Window, double T)> Windows(List<(Fe.Node Node, double T)> line)
+        {
+            var share = line.Select((n, j) => ((j + 1 < line.Count ? line[j + 1].T : n.T) - (j > 0 ? line[j - 1].T : n.T)) / 2).ToList();
+            return line.Select(n =>
+            {
+                var near = Enumerable.Range(0, line.Count).Where(j => Math.Abs(line[j].T - n.T) <= 2 * meshSize + tol).ToList();
+                double sum = near.Sum(j => share[j]);
+                return (n.Node, near.Select(j => (line[j].Node, sum > 0 ? share[j] / sum : 1.0 / near.Count)).ToList(), n.T);
+            }).ToList();
+        }
+
         private List<(Fe.Node Node, double T)> NodesOn(Fe.PlateResult result, Point2d a, Point2d b)
         {
             double dx = b.X - a.X, dy = b.Y - a.Y, l = Math.Sqrt(dx * dx + dy * dy);

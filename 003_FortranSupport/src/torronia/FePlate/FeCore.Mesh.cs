@@ -245,7 +245,8 @@ namespace torronia.FePlate
         }
         double dx = b.X - a.X, dy = b.Y - a.Y, fx = a.X - c.X, fy = a.Y - c.Y;
         double qa = dx * dx + dy * dy, qb = fx * dx + fy * dy, qc = fx * fx + fy * fy - c.R * c.R;
-        double t = (-qb + (qc < 0D ? 1D : -1D) * Math.Sqrt(Math.Max(qb * qb - qa * qc, 0D))) / qa;
+        // An end on the circle (qc a rounding away from 0) counts as outside, so the near root is taken.
+        double t = (-qb + (qc < -1E-9 * c.R * c.R ? 1D : -1D) * Math.Sqrt(Math.Max(qb * qb - qa * qc, 0D))) / qa;
         t = Math.Max(0D, Math.Min(1D, t));
         return (a.X + t * dx, a.Y + t * dy);
       }
