@@ -76,6 +76,15 @@ namespace TelvoZo.Egcobox.UI.ViewModels
             }
         }
 
+        /// <summary>
+        /// Asks the licence server with the given query and reads its XML answer.
+        /// </summary>
+        internal static XElement AskLicenceServer(string query)
+        {
+            var address = new UriBuilder(LicenceServerUri) { Query = query };
+            return Request(address.Uri);
+        }
+
         private static string Beside(string folder, string file)
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder, file);

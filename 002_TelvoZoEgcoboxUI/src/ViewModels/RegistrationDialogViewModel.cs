@@ -38,14 +38,13 @@ namespace TelvoZo.Egcobox.UI.ViewModels
         /// </summary>
         public bool Finish()
         {
-            var address = new UriBuilder(ProgramSettings.LicenceServerUri);
-            address.Query = string.Format("name={0}&company={1}&email={2}&serial={3}",
+            string query = string.Format("name={0}&company={1}&email={2}&serial={3}",
                 Uri.EscapeDataString(Name ?? ""), Uri.EscapeDataString(Company ?? ""),
                 Uri.EscapeDataString(Email ?? ""), Uri.EscapeDataString(SerialNumber ?? ""));
             XElement answer;
             try
             {
-                answer = ProgramSettings.Request(address.Uri);
+                answer = ProgramSettings.AskLicenceServer(query);
             }
             catch (Exception ex)
             {

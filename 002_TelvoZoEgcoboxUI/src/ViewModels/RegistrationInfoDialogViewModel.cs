@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using System.Xml.Linq;
 
 namespace TelvoZo.Egcobox.UI.ViewModels
 {
@@ -33,11 +32,9 @@ namespace TelvoZo.Egcobox.UI.ViewModels
                 {
                     return false;
                 }
-                var address = new UriBuilder(ProgramSettings.LicenceServerUri);
-                address.Query = "activation=" + Uri.EscapeDataString(activation);
                 try
                 {
-                    return (bool?)ProgramSettings.Request(address.Uri).Attribute("granted") == true;
+                    return (bool?)ProgramSettings.AskLicenceServer("activation=" + Uri.EscapeDataString(activation)).Attribute("granted") == true;
                 }
                 catch (Exception)
                 {
