@@ -68,6 +68,17 @@ namespace Tests
 
         private string InDir(string name) => Path.Combine(dir, name);
 
+        /// <summary>
+        /// The position choice of the ribbon keeps its selection only when the positions are
+        /// announced before the selected one.
+        /// </summary>
+        private static List<string> PositionChanges(MainViewModel vm)
+        {
+            var changed = new List<string>();
+            vm.PropertyChanged += (s, e) => { if (e.PropertyName.Contains("Position")) changed.Add(e.PropertyName); };
+            return changed;
+        }
+
         [Fact]
         public void StartShowsANewProjectWithOneRectangularPositionAndExitsWithoutAsking()
         {
@@ -92,8 +103,11 @@ namespace Tests
 
             MainViewModel other = Start(out User otherUser);
             otherUser.FileName = user.FileName;
+            List<string> changed = PositionChanges(other);
             other.OpenProjectCommand.Execute(null);
+            Assert.Equal(new[] { "Positions", "SelectedPosition" }, changed);
             Assert.Equal(new[] { "Position 1", "Corner" }, other.Positions.Select(p => p.Name));
+            Assert.Same(other.Positions[0], other.SelectedPosition);
             Assert.Same(other.Positions[0], other.Viewport3DViewModel.ProjectPosition);
 
             // A file on the command line is opened after the start, by a second Initialize.
@@ -139,9 +153,12 @@ namespace Tests
 
             // The edited project is dropped only after the save-changes answer; the new one is clean.
             user.Editor = e => { var p = (NewProjectDialogViewModel)e; p.Country = "Italy"; p.Name = "Loggia"; return true; };
+            List<string> positionChanges = PositionChanges(vm);
             vm.NewProjectCommand.Execute(null);
+            Assert.Equal(new[] { "Positions", "SelectedPosition" }, positionChanges);
             Assert.Equal(1, user.SaveChangesRequests);
             Assert.Equal("Italy", vm.Country);
+            Assert.Same(vm.Positions[0], vm.SelectedPosition);
             Assert.Equal("Loggia", vm.SelectedPosition.Name);
             user.Editor = e => { ((NewProjectDialogViewModel)e).Thickness = 0; return true; };
             vm.NewProjectCommand.Execute(null);
@@ -172,10 +189,11 @@ namespace Tests
             Assert.Equal(3, vm.Positions.Count);
             user.Confirm = true;
             vm.RemovePositionCommand.Execute(null);
+            Assert.True(vm.RemovePositionCommand.CanExecute(null));
             vm.RemovePositionCommand.Execute(null);
-            vm.RemovePositionCommand.Execute(null);
-            Assert.Empty(vm.Positions);
-            Assert.Null(vm.Viewport3DViewModel.ProjectPosition);
+            // A project keeps one position, which stays shown.
+            Assert.Equal(new[] { "Position 1" }, vm.Positions.Select(p => p.Name));
+            Assert.Same(vm.Positions[0], vm.Viewport3DViewModel.ProjectPosition);
             Assert.False(vm.RemovePositionCommand.CanExecute(null));
         }
 

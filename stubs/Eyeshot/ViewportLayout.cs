@@ -1,6 +1,6 @@
 // Stand-in for the Eyeshot 3D control that part 002 uses: a plain WPF element that draws
-// nothing. It keeps the entities and labels it is given; picking finds nothing under the cursor
-// and no screen point maps onto a plane.
+// nothing. It keeps the entities and labels it is given; picking finds nothing under the cursor,
+// and a screen point maps onto the plane through a plain top view.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -61,10 +61,14 @@ namespace devDept.Eyeshot
 
         public void ZoomFit() { }
 
+        // The top view of the stand-in: the origin at the bottom left corner, y upwards, a fixed
+        // number of pixels a metre, whatever the plane.
+        private const double PixelsPerMetre = 100;
+
         public bool ScreenToPlane(System.Drawing.Point mousePosition, Plane plane, out Point3D point)
         {
-            point = null;
-            return false;
+            point = new Point3D(mousePosition.X / PixelsPerMetre, (ActualHeight - mousePosition.Y) / PixelsPerMetre);
+            return true;
         }
 
         public int GetEntityUnderMouseCursor(System.Drawing.Point mousePosition, bool option) => -1;
@@ -88,15 +92,7 @@ namespace devDept.Eyeshot
 
     public class MouseButton
     {
-        public MouseButton(mouseButtonsZPR button, modifierKeys modifier)
-        {
-            Button = button;
-            Modifier = modifier;
-        }
-
-        public mouseButtonsZPR Button { get; }
-
-        public modifierKeys Modifier { get; }
+        public MouseButton(mouseButtonsZPR button, modifierKeys modifier) { }
     }
 
     public class Grid

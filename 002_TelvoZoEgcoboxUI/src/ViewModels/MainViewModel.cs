@@ -38,7 +38,7 @@ namespace TelvoZo.Egcobox.UI.ViewModels
             SaveProjectCommand = new RelayCommand(p => SaveProject());
             EditProjectSettingsCommand = new RelayCommand(p => EditProjectSettings());
             AddPositionCommand = new RelayCommand(p => AddPosition());
-            removePositionCommand = new RelayCommand(p => RemovePosition(), p => selectedPosition != null);
+            removePositionCommand = new RelayCommand(p => RemovePosition(), p => selectedPosition != null && project.Positions.Count > 1);
             clonePositionCommand = new RelayCommand(p => ClonePosition(), p => selectedPosition != null);
             ExitCommand = new RelayCommand(p => Exit());
             InitializeReportCommands();
@@ -131,9 +131,9 @@ namespace TelvoZo.Egcobox.UI.ViewModels
         {
             project = newProject;
             fileName = path;
+            OnPropertyChanged(nameof(Positions));
             SelectedPosition = project.Positions.FirstOrDefault();
             isDirty = false;
-            OnPropertyChanged(nameof(Positions));
             OnPropertyChanged(nameof(Country));
         }
 
@@ -266,9 +266,9 @@ namespace TelvoZo.Egcobox.UI.ViewModels
 
         private void PositionsChanged(ProjectPosition select)
         {
-            SelectedPosition = select;
             isDirty = true;
             OnPropertyChanged(nameof(Positions));
+            SelectedPosition = select;
         }
 
         /// <summary>
