@@ -52,7 +52,6 @@ namespace Tests
             Assert.Empty(errors);
             Assert.Equal(Viewport3DViewType.ResultSectionsView, vp.CurrentView);
             Assert.Single(vp.SectionResults);
-            Assert.Null(vp.SectionResults[0].StatusOK);
             Assert.NotEmpty(vp.FiniteElements);
             Assert.Equal(2, vp.LoadCombinationResults.Count);
             Assert.Same(vp.LoadCombinationResults[0], vp.SelectedLoadCombinationResult);

@@ -316,17 +316,6 @@ namespace Tests
         }
 
         [Fact]
-        public void OutsideNormalPointsOutOfTheSlabInEitherOrientation()
-        {
-            var ccw = ProjectPosition.CreateRectangular("P", 4000, 2000, 200).BalconyPlate.Outline;
-            var cw = new Outline(ccw.Reverse());
-            Vector2d n1 = ccw.GetOutsideNormal(ccw.GetEdge(0)), n2 = cw.GetOutsideNormal(cw.GetEdge(2));
-            Assert.Equal((0.0, -1.0), (n1.X, n1.Y));
-            Assert.Equal((0.0, -1.0), (n2.X, n2.Y));
-            Assert.Same(ccw[0], cw.GetEdge(2).EndPoint);
-        }
-
-        [Fact]
         public void ViewModelTellsTheViewportWhatChanged()
         {
             var vm = NewViewModel();

@@ -8,13 +8,12 @@ namespace Tests
     {
         private sealed class Provider : ILocalizationProvider
         {
-            public object Answer;
             public CultureInfo AskedCulture;
 
             public object GetString(string resourceKey, CultureInfo culture, CultureInfo fallbackCulture, object defaultValue)
             {
                 AskedCulture = culture;
-                return Answer ?? (resourceKey == "greeting" ? null : resourceKey + "!");
+                return resourceKey == "greeting" ? null : resourceKey + "!";
             }
         }
 

@@ -37,14 +37,11 @@ namespace DevExpress.Xpf.Bars
             DependencyProperty.Register(nameof(Content), typeof(object), typeof(BarItem));
         public static readonly DependencyProperty CommandProperty =
             DependencyProperty.Register(nameof(Command), typeof(ICommand), typeof(BarItem));
-        public static readonly DependencyProperty CommandParameterProperty =
-            DependencyProperty.Register(nameof(CommandParameter), typeof(object), typeof(BarItem));
 
         private readonly ArrayList children = new ArrayList();
 
         public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
 
         protected override IEnumerator LogicalChildren => children.GetEnumerator();
 
@@ -54,7 +51,6 @@ namespace DevExpress.Xpf.Bars
         // A button showing the item's content; a click executes the item's Command.
         internal T Commanded<T>(T button) where T : ButtonBase
             => button.Bind(ContentControl.ContentProperty, this, ContentProperty)
-                .Bind(ButtonBase.CommandParameterProperty, this, CommandParameterProperty)
                 .Bind(ButtonBase.CommandProperty, this, CommandProperty);
 
         // Replaces the logical child old by item (either may be null).

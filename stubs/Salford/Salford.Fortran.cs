@@ -7,18 +7,14 @@ namespace Salford.Fortran
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
     public sealed class DebugGlobalInfoAttribute : Attribute
     {
-        public DebugGlobalInfoAttribute(byte[] info) { Info = info; }
-
-        public byte[] Info { get; }
+        public DebugGlobalInfoAttribute(byte[] info) { }
     }
 
     // One letter per argument of a translated procedure ('A': passed by address); nothing reads it.
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class SalfordArgumentInfoAttribute : Attribute
     {
-        public SalfordArgumentInfoAttribute(string kinds) { Kinds = kinds; }
-
-        public string Kinds { get; }
+        public SalfordArgumentInfoAttribute(string kinds) { }
     }
 
     // First byte of a fixed-length Fortran text; the owning struct's explicit size reserves the rest.

@@ -251,9 +251,6 @@ namespace TelvoZo.Egcobox.UI.ViewModels
         }
 
         /// <summary>
-        /// The mesh nodes on segment a-b with their distance from a, in order.
-        /// </summary>
-        /// <summary>
         /// Each node of a line with the nodes within two mesh sizes of it, weighted by their share of
         /// the line's length: a mesh cut unevenly along a slanted edge spreads the spring forces
         /// unevenly over its nodes, and their mean per metre is what the line carries there.
@@ -269,6 +266,9 @@ namespace TelvoZo.Egcobox.UI.ViewModels
             }).ToList();
         }
 
+        /// <summary>
+        /// The mesh nodes on segment a-b with their distance from a, in order.
+        /// </summary>
         private List<(Fe.Node Node, double T)> NodesOn(Fe.PlateResult result, Point2d a, Point2d b)
         {
             double dx = b.X - a.X, dy = b.Y - a.Y, l = Math.Sqrt(dx * dx + dy * dy);

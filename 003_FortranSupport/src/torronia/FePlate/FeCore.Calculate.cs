@@ -119,7 +119,7 @@ namespace torronia.FePlate
             }
             continue;
           }
-          double q1 = load.Value, q2 = load.EndValue;
+          double q1 = load.Value, q2 = load.Value;
           var on = mesh.On(load.Points, out var share);
           if (num == 2 && on.Count < 2)
           {

@@ -12,7 +12,7 @@ namespace torronia.FePlate
     // SALFORD PROCEDURE: TPLATE 
     // ========================================================================================================
     [SalfordArgumentInfo("AAAAAAAAAAAAAAAAAAAAAAAAAAAAA")]
-    private unsafe static void TPLATE(int* nshell, int* nbeam, int* nummat, int* id, double* x, double* y, double* z, double* e, double* g, double* c, double* rf, double* sf, int* iel, int* numnp, int* mband, int* ll, short* ielcon, short* lrd_e, short* nd_e, short* ns_e, short* lm_e, double* s_e, double* p_e, double* sa_e, double* sf_e, float* xthick, double* poiss, double* e_module, double* dumm)
+    private unsafe static void TPLATE(System.Int32* nshell, System.Int32* nbeam, System.Int32* nummat, System.Int32* id, double* x, double* y, double* z, double* e, double* g, double* c, double* rf, double* sf, System.Int32* iel, System.Int32* numnp, System.Int32* mband, System.Int32* ll, System.Int16* ielcon, System.Int16* lrd_e, System.Int16* nd_e, System.Int16* ns_e, System.Int16* lm_e, double* s_e, double* p_e, double* sa_e, double* sf_e, System.Single* xthick, double* poiss, double* e_module, double* dumm)
     {
       // Flat shell of constant-strain membrane and discrete-Kirchhoff bending triangles: a quad is
       // four triangles about its centre node, condensed out. Subgrade c and pressure are lumped to
@@ -252,7 +252,7 @@ namespace torronia.FePlate
     // SALFORD PROCEDURE: TEAM 
     // ========================================================================================================
     [SalfordArgumentInfo("AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA")]
-    private unsafe static void TEAM(int* nbeam, int* nshell, int* numetp, int* nummat, int* id, double* x, double* y, double* z, double* e, double* g, double* ak1, int* iel, double* coprop, double* xl, double* rf, double* sf, int* numnp, int* mband, int* ll, short* ielcon, short* lrd_e, short* nd_e, short* ns_e, short* lm_e, double* s_e, double* p_e, double* sa_e, double* sf_e, double* poiss, double* e_module, double* dumm)
+    private unsafe static void TEAM(System.Int32* nbeam, System.Int32* nshell, System.Int32* numetp, System.Int32* nummat, System.Int32* id, double* x, double* y, double* z, double* e, double* g, double* ak1, System.Int32* iel, double* coprop, double* xl, double* rf, double* sf, System.Int32* numnp, System.Int32* mband, System.Int32* ll, System.Int16* ielcon, System.Int16* lrd_e, System.Int16* nd_e, System.Int16* ns_e, System.Int16* lm_e, double* s_e, double* p_e, double* sa_e, double* sf_e, double* poiss, double* e_module, double* dumm)
     {
       // 12-value beam between two nodes with property idx: coprop holds six values per property
       // (area, two unused shear areas, torsion, Iy, Iz) and e, g, ak1 its moduli and subgrade. Local

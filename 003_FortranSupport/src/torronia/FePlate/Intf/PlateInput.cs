@@ -119,19 +119,16 @@ namespace torronia.FePlate.Intf
         public double Subgrade { get; set; }
     }
 
-    // Point load (force) or line load (force per length, from Value to EndValue) in Direction, or
+    // Point load (force) or line load (force per length) in Direction, or
     // area load (force per area) along z.
     public sealed class Load : PlateItem
     {
         public Load(double value, params (double X, double Y)[] points) : base(points)
         {
             Value = value;
-            EndValue = value;
         }
 
         public double Value { get; }
-
-        public double EndValue { get; set; }
 
         public int Direction { get; set; } = 3;
     }

@@ -14,7 +14,8 @@ namespace torronia.FePlate.Intf
 
         public PlateInput PlateInput { get; }
 
-        // Warning: a translation above 1000 (a mechanism or far too weak a plate); Error: no mesh.
+        // Warning: a translation above 1000 (a mechanism or far too weak a plate); Error: no mesh, or
+        // more than 32767 equations.
         public PlateResultStatus Status { get; set; }
 
         public IReadOnlyList<Node> Nodes => nodes;
