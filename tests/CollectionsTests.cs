@@ -20,6 +20,9 @@ namespace Tests
             Assert.False(stack.Contains("a"));
             Assert.Equal("d", stack.Pop());
             Assert.Equal("c", stack.Peek());
+            var collection = (System.Collections.ICollection)stack;
+            Assert.False(collection.IsSynchronized);
+            lock (collection.SyncRoot) { stack.Push("e"); }
         }
 
         [Fact]

@@ -175,7 +175,7 @@ namespace torronia.Toolkit.Collections {
         {
             get
             {
-                return true;
+                return false;
             }
         }
 
@@ -183,7 +183,7 @@ namespace torronia.Toolkit.Collections {
         {
             get
             {
-                return null;
+                return ((ICollection)_list).SyncRoot;
             }
         }
 
