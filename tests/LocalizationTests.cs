@@ -8,11 +8,12 @@ namespace Tests
     {
         private sealed class Provider : ILocalizationProvider
         {
-            public CultureInfo AskedCulture;
+            public CultureInfo AskedCulture, AskedFallbackCulture;
 
             public object GetString(string resourceKey, CultureInfo culture, CultureInfo fallbackCulture, object defaultValue)
             {
                 AskedCulture = culture;
+                AskedFallbackCulture = fallbackCulture;
                 return resourceKey == "greeting" ? null : resourceKey + "!";
             }
         }
@@ -27,8 +28,10 @@ namespace Tests
             var provider = new Provider();
             service.LocalizationProvider = provider;
             service.CurrentCulture = new CultureInfo("de-DE");
+            service.FallbackCulture = new CultureInfo("en-US");
             Assert.Equal("key!", service.Localize("key", "default"));
             Assert.Equal("de-DE", provider.AskedCulture.Name);
+            Assert.Equal("en-US", provider.AskedFallbackCulture.Name);
             Assert.Equal("default", service.Localize("greeting", "default"));
         }
 

@@ -11,6 +11,8 @@ public class LocalizationService
 
 	private CultureInfo culture;
 
+	private CultureInfo fallbackCulture;
+
 	private EventHandler cultureChanged;
 
 	private ILocalizationProvider localizationProvider;
@@ -69,20 +71,18 @@ public class LocalizationService
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
-			// This reads and writes the same field as CurrentCulture, so setting either property
-			// changes both.
-			if (culture == null)
+			if (fallbackCulture == null)
 			{
 				return CultureInfo.CurrentCulture;
 			}
-			return culture;
+			return fallbackCulture;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
-			if (!(culture == value))
+			if (!(fallbackCulture == value))
 			{
-				culture = value;
+				fallbackCulture = value;
 				OnCultureChanged();
 			}
 		}
