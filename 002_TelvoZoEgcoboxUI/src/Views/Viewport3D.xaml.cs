@@ -623,7 +623,7 @@ namespace TelvoZo.Egcobox.UI.Views
                                 // Skips gaps of 1 mm or less (ScaleFactor is 0.001 m), such as a
                                 // section that starts exactly at the edge start.
                                 if (p1.DistanceTo(p2) > ScaleFactor)
-                                    this.viewportLayout1.Entities.Add(this.CreateLinearDimEntity(p1, p2, edgeNormalizedVector, normalVector, p1.DistanceTo(p2) < 750.0 ? 600.0 : 800.0));
+                                    this.viewportLayout1.Entities.Add(this.CreateLinearDimEntity(p1, p2, edgeNormalizedVector, normalVector, p1.DistanceTo(p2) / ScaleFactor < 750.0 ? 600.0 : 800.0));
                             }
                         }
                     }
