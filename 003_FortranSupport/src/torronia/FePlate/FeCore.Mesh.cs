@@ -39,7 +39,7 @@ namespace torronia.FePlate
         var hx = ys.Select(c => new List<double>()).ToArray();
         var vy = xs.Select(c => new List<double>()).ToArray();
         var pres = (PunchGrid*)Alloc(owned, sizeof(PunchGrid));
-        double* px = (double*)pres, py = (double*)((byte*)pres + 79992);
+        double* px = &pres->XPunch, py = &pres->YPunch;
         int np = 0, most = cutouts.Select(c => c.Count).Concat(new[] { poly.Count }).Max();
         double* xp = (double*)Alloc(owned, 8L * most + 8), yp = (double*)Alloc(owned, 8L * most + 8);
         double d0 = 0D;
@@ -53,7 +53,7 @@ namespace torronia.FePlate
             px[i] = ring[i % n].X;
             py[i] = ring[i % n].Y;
           }
-          *(int*)((byte*)pres + 159984) = n + 1;
+          pres->PunchCount = n + 1;
           for (int j = 0; j < ys.Length; j++)
           {
             double yj = ys[j];

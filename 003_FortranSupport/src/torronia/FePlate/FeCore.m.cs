@@ -140,11 +140,10 @@ namespace torronia.FePlate
       System.Double* py;
       System.Boolean swapped;
       eps = 0.00001D;
-      px = (System.Double*)pres;
-      // pres holds x from byte 0, y from byte 79992 (9999 doubles on) and the vertex count from
-      // byte 159984.
-      py = (System.Double*)((System.Byte*)pres + 79992);
-      max_pres = *((System.Int32*)((System.Byte*)pres + 159984));
+      px = &pres->XPunch;
+      // pres holds 9999 doubles of x from XPunch, as many of y from YPunch, and the vertex count.
+      py = &pres->YPunch;
+      max_pres = pres->PunchCount;
       // max_pres vertices give max_pres − 1 segments; fewer than two vertices give npre = 0.
       i1 = max_pres + -1;
       *npre = 0;
@@ -243,9 +242,9 @@ namespace torronia.FePlate
       System.Double* py;
       System.Boolean swapped;
       eps = 0.00001D;
-      px = (System.Double*)pres;
-      py = (System.Double*)((System.Byte*)pres + 79992);
-      max_pres = *((System.Int32*)((System.Byte*)pres + 159984));
+      px = &pres->XPunch;
+      py = &pres->YPunch;
+      max_pres = pres->PunchCount;
       i1 = max_pres + -1;
       *npre = 0;
       i = i1;
@@ -343,9 +342,8 @@ namespace torronia.FePlate
     [SalfordArgumentInfo("AAAAAAAAAA")]
     private unsafe static void PODJELA(double* xx, double* yy, double* xn, double* yn, double* r, System.Int32* nlp, System.Int32* np, System.Int32* ncon, System.Int32* novel, System.Int32* imel)
     {
-      // Splits an element cut by a line into connectivity groups in ncon. The ints at byte offsets
-      // 0, 8, 16, 24 form the first group and those at 4, 12, 20, 28 the second; novel returns how
-      // many groups are filled. Corner references stay in 2 to 5, and 6 and 7 are the two cut
+      // Splits an element cut by a line into connectivity groups in ncon. Entries 0, 2, 4, 6 form
+      // the first group and 1, 3, 5, 7 the second; novel returns how many groups are filled. Corner references stay in 2 to 5, and 6 and 7 are the two cut
       // points.
       System.Int32 i;
       System.Int32 i1;
@@ -421,25 +419,25 @@ namespace torronia.FePlate
             {
               *ncon = (k + 1) + -4;
             }
-            *((System.Int32*)((System.IntPtr)ncon + 8)) = k + 2;
+            ncon[2] = k + 2;
             if ((k + 2) > 5)
             {
-              *((System.Int32*)((System.IntPtr)ncon + 8)) = (k + 2) + -4;
+              ncon[2] = (k + 2) + -4;
             }
-            *((System.Int32*)((System.IntPtr)ncon + 16)) = 6;
-            *((System.Int32*)((System.IntPtr)ncon + 24)) = 7;
-            *((System.Int32*)((System.IntPtr)ncon + 4)) = k + 2;
+            ncon[4] = 6;
+            ncon[6] = 7;
+            ncon[1] = k + 2;
             if ((k + 2) > 5)
             {
-              *((System.Int32*)((System.IntPtr)ncon + 4)) = (k + 2) + -4;
+              ncon[1] = (k + 2) + -4;
             }
-            *((System.Int32*)((System.IntPtr)ncon + 12)) = k + 3;
+            ncon[3] = k + 3;
             if ((k + 3) > 5)
             {
-              *((System.Int32*)((System.IntPtr)ncon + 12)) = (k + 3) + -4;
+              ncon[3] = (k + 3) + -4;
             }
-            *((System.Int32*)((System.IntPtr)ncon + 20)) = 6;
-            *((System.Int32*)((System.IntPtr)ncon + 28)) = 0;
+            ncon[5] = 6;
+            ncon[7] = 0;
           }
           else
           {
@@ -448,34 +446,34 @@ namespace torronia.FePlate
             {
               *ncon = (k + 2) + -4;
             }
-            *((System.Int32*)((System.IntPtr)ncon + 8)) = k + 3;
+            ncon[2] = k + 3;
             if ((k + 3) > 5)
             {
-              *((System.Int32*)((System.IntPtr)ncon + 8)) = (k + 3) + -4;
+              ncon[2] = (k + 3) + -4;
             }
-            *((System.Int32*)((System.IntPtr)ncon + 16)) = 7;
-            *((System.Int32*)((System.IntPtr)ncon + 24)) = 6;
-            *((System.Int32*)((System.IntPtr)ncon + 4)) = k + 1;
+            ncon[4] = 7;
+            ncon[6] = 6;
+            ncon[1] = k + 1;
             if ((k + 1) > 5)
             {
-              *((System.Int32*)((System.IntPtr)ncon + 4)) = (k + 1) + -4;
+              ncon[1] = (k + 1) + -4;
             }
-            *((System.Int32*)((System.IntPtr)ncon + 12)) = k + 2;
+            ncon[3] = k + 2;
             if ((k + 2) > 5)
             {
-              *((System.Int32*)((System.IntPtr)ncon + 12)) = (k + 2) + -4;
+              ncon[3] = (k + 2) + -4;
             }
-            *((System.Int32*)((System.IntPtr)ncon + 20)) = 6;
-            *((System.Int32*)((System.IntPtr)ncon + 28)) = 0;
+            ncon[5] = 6;
+            ncon[7] = 0;
           }
         }
         else
         {
           *novel = 1;
           *ncon = 6;
-          *((System.Int32*)((System.IntPtr)ncon + 8)) = ipol;
-          *((System.Int32*)((System.IntPtr)ncon + 16)) = 7;
-          *((System.Int32*)((System.IntPtr)ncon + 24)) = 0;
+          ncon[2] = ipol;
+          ncon[4] = 7;
+          ncon[6] = 0;
         }
       }
       else
@@ -503,22 +501,22 @@ namespace torronia.FePlate
           *novel = 1;
           k = ipol;
           *ncon = 6;
-          *((System.Int32*)((System.IntPtr)ncon + 8)) = 7;
+          ncon[2] = 7;
           if ((k + 2) > 5)
           {
-            *((System.Int32*)((System.IntPtr)ncon + 16)) = (k + 2) + -4;
-            *((System.Int32*)((System.IntPtr)ncon + 24)) = (k + 3) + -4;
+            ncon[4] = (k + 2) + -4;
+            ncon[6] = (k + 3) + -4;
           }
           else
           {
-            *((System.Int32*)((System.IntPtr)ncon + 16)) = k + 2;
+            ncon[4] = k + 2;
             if ((k + 3) > 5)
             {
-              *((System.Int32*)((System.IntPtr)ncon + 24)) = (k + 3) + -4;
+              ncon[6] = (k + 3) + -4;
             }
             else
             {
-              *((System.Int32*)((System.IntPtr)ncon + 24)) = k + 3;
+              ncon[6] = k + 3;
             }
           }
         }
@@ -527,16 +525,16 @@ namespace torronia.FePlate
           *novel = 1;
           k = ipol;
           *ncon = 6;
-          *((System.Int32*)((System.IntPtr)ncon + 8)) = k;
+          ncon[2] = k;
           if ((k + 1) > 5)
           {
-            *((System.Int32*)((System.IntPtr)ncon + 16)) = (k + 1) + -4;
+            ncon[4] = (k + 1) + -4;
           }
           else
           {
-            *((System.Int32*)((System.IntPtr)ncon + 16)) = k + 1;
+            ncon[4] = k + 1;
           }
-          *((System.Int32*)((System.IntPtr)ncon + 24)) = 7;
+          ncon[6] = 7;
         }
       }
     }
@@ -669,18 +667,15 @@ namespace torronia.FePlate
       // marks the slot in nck. A rotational spring with local axes is split onto ncdir_l and
       // ncdir_l + 1 by the cosine and sine of the axis angle.
       System.Int32 dm;
-      System.Int32 dm2;
       System.Int32 i1;
       System.Int32 i2;
       System.Int32 i3;
       dm = *max0 + -1;
       if (dm < 0) { dm = -1; }
-      dm2 = *max0 + -1;
-      if (dm2 < 0) { dm2 = -1; }
       if ((*localno == 0) || (*ncdir_l <= 3))
       {
         nck[(dm + 1) * (*ncdir_l + -1) + *iprvi - 1] = *iprvi;
-        i1 = (dm2 + 1) * (*ncdir_l + -1) + *iprvi;
+        i1 = (dm + 1) * (*ncdir_l + -1) + *iprvi;
         xck[i1 - 1] = xck[i1 - 1] + *xck_l;
       }
       else
@@ -689,9 +684,9 @@ namespace torronia.FePlate
         // adds 75 to ncdir_l, 25 to ncdir_l + 1 and 43.3 to the coupling.
         nck[(*ncdir_l + -1) * (dm + 1) + *iprvi - 1] = *iprvi;
         nck[(dm + 1) * (*ncdir_l + 0) + *iprvi - 1] = *iprvi;
-        i2 = (dm2 + 1) * (*ncdir_l + -1) + *iprvi;
+        i2 = (dm + 1) * (*ncdir_l + -1) + *iprvi;
         xck[i2 - 1] = *calf * *calf * *xck_l + xck[i2 - 1];
-        i3 = (dm2 + 1) * (*ncdir_l + 0) + *iprvi;
+        i3 = (dm + 1) * (*ncdir_l + 0) + *iprvi;
         xck[i3 - 1] = *salf * *salf * *xck_l + xck[i3 - 1];
         // The coupling c·s·k accumulates in the node's first column, where INPUTJ reads it as the
         // direction-4 coupling.
@@ -717,8 +712,7 @@ namespace torronia.FePlate
       System.Int32 i1;
       System.Int32 i2;
       System.Int32 i3;
-      System.Int32 max_press;
-      System.Double dd;
+      System.Int32 numlc;
       System.Int32 lp;
       System.Int32 lh;
       System.Int32 i4;
@@ -728,19 +722,16 @@ namespace torronia.FePlate
       System.Int32 j;
       System.Int32 k;
       System.Double dzmax;
-      System.Double a__1;
-      System.Double b__1;
       System.Double aa;
-      System.Double a_;
       LoadCaseResult lc;
       LoadCase plcase;
       Node n;
       NodeResult r;
       dm = *numnp + -1;
       if (dm < 0) { dm = -1; }
-      max_press = calcoutput_.PlateInput.LoadCasesCount;
+      numlc = calcoutput_.PlateInput.LoadCasesCount;
       i = 1;
-      for (; max_press >= i; i = i + 1)
+      for (; numlc >= i; i = i + 1)
       {
         lc = new LoadCaseResult();
         plcase = calcoutput_.PlateInput.GetLoadCase(i + -1);
@@ -830,15 +821,10 @@ namespace torronia.FePlate
         for (; lp >= i3; i3 = i3 + 1)
         {
           i2 = (i3 + -1) * 6;
-          dd = d[i2 + 2];
-          a__1 = dd * dd;
-          b__1 = d[i2 + 1];
-          aa = System.Math.Sqrt(a__1 + b__1 * b__1 + d[i2] * d[i2]);
-          a_ = aa;
+          aa = System.Math.Sqrt(d[i2 + 2] * d[i2 + 2] + d[i2 + 1] * d[i2 + 1] + d[i2] * d[i2]);
           // dzmax is the largest resultant translation over all nodes and load cases; a NaN
           // magnitude fails the comparison and leaves it unchanged.
-          if (!(a_ >= dzmax)) { a_ = dzmax; }
-          dzmax = a_;
+          if (aa >= dzmax) { dzmax = aa; }
           // Results are fetched by position i3 - 1, the order in which the first loop created
           // them.
           lc = calcoutput_.GetLoadCaseResult(i3 + -1);
@@ -1050,8 +1036,6 @@ namespace torronia.FePlate
       // into xck_g. On return 0 means no equation, a positive value is an equation number and a
       // negative value is minus a master node.
       System.Int32 dm;
-      System.Int32 dm2;
-      System.Int32 dm3;
       System.Int32 dm4;
       System.Int32 dm5;
       System.Double infinity;
@@ -1064,10 +1048,6 @@ namespace torronia.FePlate
       Node n;
       dm = *max0 + -1;
       if (dm < 0) { dm = -1; }
-      dm2 = *max0 + -1;
-      if (dm2 < 0) { dm2 = -1; }
-      dm3 = *max0 + -1;
-      if (dm3 < 0) { dm3 = -1; }
       dm4 = *numnp + -1;
       if (dm4 < 0) { dm4 = -1; }
       // xck_g has two halves of numnp*6 entries; dm5 + 1 is where the second begins.
@@ -1180,9 +1160,9 @@ namespace torronia.FePlate
           *neq = *neq + 1;
           // Springs are copied only for directions that received an equation; a spring on a fixed
           // or slaved direction never reaches xck_g.
-          if (nck[(dm3 + 1) * (i2 + -1) + i3 - 1] != 0)
+          if (nck[(dm + 1) * (i2 + -1) + i3 - 1] != 0)
           {
-            xck_g[*neq - 1] = xck[(dm2 + 1) * (i2 + -1) + i3 - 1];
+            xck_g[*neq - 1] = xck[(dm + 1) * (i2 + -1) + i3 - 1];
             // For direction 4 the first column of xck carries the coupling term accumulated by
             // GEN_FED; a nonzero value goes into the second half of xck_g, which starts numnp*6
             // entries in.
@@ -1194,22 +1174,22 @@ namespace torronia.FePlate
             switch (i2 - 1)
             {
               case 0:
-                n.StiffnessFx = xck[(dm2 + 1) * (i2 + -1) + i3 - 1];
+                n.StiffnessFx = xck[(dm + 1) * (i2 + -1) + i3 - 1];
                 break;
               case 1:
-                n.StiffnessFy = xck[(dm2 + 1) * (i2 + -1) + i3 - 1];
+                n.StiffnessFy = xck[(dm + 1) * (i2 + -1) + i3 - 1];
                 break;
               case 2:
-                n.StiffnessFz = xck[(dm2 + 1) * (i2 + -1) + i3 - 1];
+                n.StiffnessFz = xck[(dm + 1) * (i2 + -1) + i3 - 1];
                 break;
               case 3:
-                n.StiffnessMx = xck[(dm2 + 1) * (i2 + -1) + i3 - 1];
+                n.StiffnessMx = xck[(dm + 1) * (i2 + -1) + i3 - 1];
                 break;
               case 4:
-                n.StiffnessMy = xck[(dm2 + 1) * (i2 + -1) + i3 - 1];
+                n.StiffnessMy = xck[(dm + 1) * (i2 + -1) + i3 - 1];
                 break;
               case 5:
-                n.StiffnessMz = xck[(dm2 + 1) * (i2 + -1) + i3 - 1];
+                n.StiffnessMz = xck[(dm + 1) * (i2 + -1) + i3 - 1];
                 break;
               default:
                 break;
@@ -1603,32 +1583,32 @@ namespace torronia.FePlate
       a2 = *(x + *n2 - 1) - *(x + *n3 - 1);
       b2 = *(y + *n2 - 1) - *(y + *n3 - 1);
       c2 = *(z + *n2 - 1) - *(z + *n3 - 1);
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 48)) = c2 * b1 - b2 * c1;
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 56)) = a2 * c1 - c2 * a1;
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 64)) = b2 * a1 - a2 * b1;
-      c = System.Math.Sqrt(*((System.Double*)((System.IntPtr)ShapeMatrix + 56)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 56)) + *((System.Double*)((System.IntPtr)ShapeMatrix + 48)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 48)) + *((System.Double*)((System.IntPtr)ShapeMatrix + 64)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 64)));
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 48)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 48)) / c;
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 56)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 56)) / c;
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 64)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 64)) / c;
-      *((System.Double*)((System.IntPtr)ShapeMatrix)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 72 + 32)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 64)) - *((System.Double*)((System.IntPtr)ShapeMatrix + 72 + 56)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 56));
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 8)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 72 + 56)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 48)) - *((System.Double*)((System.IntPtr)ShapeMatrix + 72 + 8)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 64));
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 16)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 72 + 8)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 56)) - *((System.Double*)((System.IntPtr)ShapeMatrix + 72 + 32)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 48));
+      *((System.Double*)(ShapeMatrix + 48)) = c2 * b1 - b2 * c1;
+      *((System.Double*)(ShapeMatrix + 56)) = a2 * c1 - c2 * a1;
+      *((System.Double*)(ShapeMatrix + 64)) = b2 * a1 - a2 * b1;
+      c = System.Math.Sqrt(*((System.Double*)(ShapeMatrix + 56)) * *((System.Double*)(ShapeMatrix + 56)) + *((System.Double*)(ShapeMatrix + 48)) * *((System.Double*)(ShapeMatrix + 48)) + *((System.Double*)(ShapeMatrix + 64)) * *((System.Double*)(ShapeMatrix + 64)));
+      *((System.Double*)(ShapeMatrix + 48)) = *((System.Double*)(ShapeMatrix + 48)) / c;
+      *((System.Double*)(ShapeMatrix + 56)) = *((System.Double*)(ShapeMatrix + 56)) / c;
+      *((System.Double*)(ShapeMatrix + 64)) = *((System.Double*)(ShapeMatrix + 64)) / c;
+      *((System.Double*)ShapeMatrix) = *((System.Double*)(ShapeMatrix + 72 + 32)) * *((System.Double*)(ShapeMatrix + 64)) - *((System.Double*)(ShapeMatrix + 72 + 56)) * *((System.Double*)(ShapeMatrix + 56));
+      *((System.Double*)(ShapeMatrix + 8)) = *((System.Double*)(ShapeMatrix + 72 + 56)) * *((System.Double*)(ShapeMatrix + 48)) - *((System.Double*)(ShapeMatrix + 72 + 8)) * *((System.Double*)(ShapeMatrix + 64));
+      *((System.Double*)(ShapeMatrix + 16)) = *((System.Double*)(ShapeMatrix + 72 + 8)) * *((System.Double*)(ShapeMatrix + 56)) - *((System.Double*)(ShapeMatrix + 72 + 32)) * *((System.Double*)(ShapeMatrix + 48));
       // a and b are the local x and y differences of the corners, each triple summing to zero.
       // Example: p1 = (1,0,0), p2 = (0,1,0), p3 at the origin and w = (1,0,0) give first axis
       // (0,−1,0), a = (1, 0, −1) and b = (0, −1, 1).
-      c = System.Math.Sqrt(*((System.Double*)((System.IntPtr)ShapeMatrix + 8)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 8)) + *((System.Double*)((System.IntPtr)ShapeMatrix)) * *((System.Double*)((System.IntPtr)ShapeMatrix)) + *((System.Double*)((System.IntPtr)ShapeMatrix + 16)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 16)));
-      *((System.Double*)((System.IntPtr)ShapeMatrix)) = *((System.Double*)((System.IntPtr)ShapeMatrix)) / c;
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 8)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 8)) / c;
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 16)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 16)) / c;
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 24)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 56)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 16)) - *((System.Double*)((System.IntPtr)ShapeMatrix + 64)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 8));
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 32)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 64)) * *((System.Double*)((System.IntPtr)ShapeMatrix)) - *((System.Double*)((System.IntPtr)ShapeMatrix + 48)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 16));
-      *((System.Double*)((System.IntPtr)ShapeMatrix + 40)) = *((System.Double*)((System.IntPtr)ShapeMatrix + 48)) * *((System.Double*)((System.IntPtr)ShapeMatrix + 8)) - *((System.Double*)((System.IntPtr)ShapeMatrix + 56)) * *((System.Double*)((System.IntPtr)ShapeMatrix));
-      *a = -(b2 * *((System.Double*)((System.IntPtr)ShapeMatrix + 8))) - a2 * *((System.Double*)((System.IntPtr)ShapeMatrix)) - c2 * *((System.Double*)((System.IntPtr)ShapeMatrix + 16));
-      *((System.Double*)((System.IntPtr)a + 8)) = b1 * *((System.Double*)((System.IntPtr)ShapeMatrix + 8)) + a1 * *((System.Double*)((System.IntPtr)ShapeMatrix)) + c1 * *((System.Double*)((System.IntPtr)ShapeMatrix + 16));
-      *b = b2 * *((System.Double*)((System.IntPtr)ShapeMatrix + 32)) + a2 * *((System.Double*)((System.IntPtr)ShapeMatrix + 24)) + c2 * *((System.Double*)((System.IntPtr)ShapeMatrix + 40));
-      *((System.Double*)((System.IntPtr)b + 8)) = -(b1 * *((System.Double*)((System.IntPtr)ShapeMatrix + 32))) - a1 * *((System.Double*)((System.IntPtr)ShapeMatrix + 24)) - c1 * *((System.Double*)((System.IntPtr)ShapeMatrix + 40));
-      *((System.Double*)((System.IntPtr)a + 16)) = -*((System.Double*)((System.IntPtr)a + 8)) - *a;
-      *((System.Double*)((System.IntPtr)b + 16)) = -*((System.Double*)((System.IntPtr)b + 8)) - *b;
+      c = System.Math.Sqrt(*((System.Double*)(ShapeMatrix + 8)) * *((System.Double*)(ShapeMatrix + 8)) + *((System.Double*)ShapeMatrix) * *((System.Double*)ShapeMatrix) + *((System.Double*)(ShapeMatrix + 16)) * *((System.Double*)(ShapeMatrix + 16)));
+      *((System.Double*)ShapeMatrix) = *((System.Double*)ShapeMatrix) / c;
+      *((System.Double*)(ShapeMatrix + 8)) = *((System.Double*)(ShapeMatrix + 8)) / c;
+      *((System.Double*)(ShapeMatrix + 16)) = *((System.Double*)(ShapeMatrix + 16)) / c;
+      *((System.Double*)(ShapeMatrix + 24)) = *((System.Double*)(ShapeMatrix + 56)) * *((System.Double*)(ShapeMatrix + 16)) - *((System.Double*)(ShapeMatrix + 64)) * *((System.Double*)(ShapeMatrix + 8));
+      *((System.Double*)(ShapeMatrix + 32)) = *((System.Double*)(ShapeMatrix + 64)) * *((System.Double*)ShapeMatrix) - *((System.Double*)(ShapeMatrix + 48)) * *((System.Double*)(ShapeMatrix + 16));
+      *((System.Double*)(ShapeMatrix + 40)) = *((System.Double*)(ShapeMatrix + 48)) * *((System.Double*)(ShapeMatrix + 8)) - *((System.Double*)(ShapeMatrix + 56)) * *((System.Double*)ShapeMatrix);
+      *a = -(b2 * *((System.Double*)(ShapeMatrix + 8))) - a2 * *((System.Double*)ShapeMatrix) - c2 * *((System.Double*)(ShapeMatrix + 16));
+      *(a + 1) = b1 * *((System.Double*)(ShapeMatrix + 8)) + a1 * *((System.Double*)ShapeMatrix) + c1 * *((System.Double*)(ShapeMatrix + 16));
+      *b = b2 * *((System.Double*)(ShapeMatrix + 32)) + a2 * *((System.Double*)(ShapeMatrix + 24)) + c2 * *((System.Double*)(ShapeMatrix + 40));
+      *(b + 1) = -(b1 * *((System.Double*)(ShapeMatrix + 32))) - a1 * *((System.Double*)(ShapeMatrix + 24)) - c1 * *((System.Double*)(ShapeMatrix + 40));
+      *(a + 2) = -*(a + 1) - *a;
+      *(b + 2) = -*(b + 1) - *b;
     }
     
     // ========================================================================================================
