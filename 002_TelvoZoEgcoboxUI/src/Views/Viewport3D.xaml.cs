@@ -269,10 +269,10 @@ namespace TelvoZo.Egcobox.UI.Views
             }
 
             //determine plate thickness
-            double minPlateThickness = 0;
+            double maxPlateThickness = 0;
             foreach (var node in pp.BalconyPlate.Outline)
             {
-                if (node.Thickness > minPlateThickness) minPlateThickness = node.Thickness;
+                if (node.Thickness > maxPlateThickness) maxPlateThickness = node.Thickness;
             }
 
             if (viewModel.CurrentView == Viewport3DViewType.BalconyPlateView)
@@ -332,7 +332,7 @@ namespace TelvoZo.Egcobox.UI.Views
                             pointSupport.Position.X * ScaleFactor,
                             pointSupport.Position.Y * ScaleFactor,
                             0),
-                            minPlateThickness * ScaleFactor + 0.25,
+                            maxPlateThickness * ScaleFactor + 0.25,
                             isSelected);
 
                         // Every part of the support carries the support as EntityData, so a click
@@ -364,7 +364,7 @@ namespace TelvoZo.Egcobox.UI.Views
                             lineSupport.EndPosition.X * ScaleFactor,
                             lineSupport.EndPosition.Y * ScaleFactor,
                             0),
-                            minPlateThickness * ScaleFactor + 0.25, isSelected);
+                            maxPlateThickness * ScaleFactor + 0.25, isSelected);
 
                         entity.ToList().ForEach(ent => ent.EntityData = lineSupport);
                         if (isSelected && viewModel.CurrentView == Viewport3DViewType.SupportsView)
@@ -881,14 +881,14 @@ namespace TelvoZo.Egcobox.UI.Views
                         .DefaultIfEmpty(0).Max();
                     // When the maximum is 0 or there are no supported reactions, the scale is 1,
                     // which avoids dividing by zero.
-                    var collornerNodesScaleMax = maxValueForSupportedNodes == 0 ? 1 : (0.5 / maxValueForSupportedNodes);
+                    var cornerNodesScaleMax = maxValueForSupportedNodes == 0 ? 1 : (0.5 / maxValueForSupportedNodes);
 
                     ReactionPointViewModel lastReaction = null;
                     foreach (ReactionPointViewModel reaction in viewModel.SelectedLoadCombinationResult.Reactions)
                     {
                         Line moment = new Line(
                             new Point(reaction.XValue * ScaleFactor, reaction.YValue * ScaleFactor, 0),
-                            new Point(reaction.XValue * ScaleFactor, reaction.YValue * ScaleFactor, reaction.MomentValue * collornerNodesScaleMax));
+                            new Point(reaction.XValue * ScaleFactor, reaction.YValue * ScaleFactor, reaction.MomentValue * cornerNodesScaleMax));
                         if (reaction.MomentValue >= 0.0)
                         {
                             this.viewportLayout1.Entities.Add(moment, 0, System.Drawing.Color.Red);
@@ -906,8 +906,8 @@ namespace TelvoZo.Egcobox.UI.Views
                         {
 
                             moment = new Line(
-                                new Point(lastReaction.XValue * ScaleFactor, lastReaction.YValue * ScaleFactor, lastReaction.MomentValue * collornerNodesScaleMax),
-                                new Point(reaction.XValue * ScaleFactor, reaction.YValue * ScaleFactor, reaction.MomentValue * collornerNodesScaleMax));
+                                new Point(lastReaction.XValue * ScaleFactor, lastReaction.YValue * ScaleFactor, lastReaction.MomentValue * cornerNodesScaleMax),
+                                new Point(reaction.XValue * ScaleFactor, reaction.YValue * ScaleFactor, reaction.MomentValue * cornerNodesScaleMax));
                             if (reaction.MomentValue >= 0.0)
                             {
                                 this.viewportLayout1.Entities.Add(moment, 0, System.Drawing.Color.Red);
@@ -926,7 +926,7 @@ namespace TelvoZo.Egcobox.UI.Views
                         foreach (ReactionPointViewModel reaction in viewModel.SelectedLoadCombinationResult.Reactions)
                         {
                             TextOnly cornerLabel = new TextOnly(reaction.XValue * ScaleFactor, reaction.YValue * ScaleFactor,
-                                reaction.MomentValue * collornerNodesScaleMax + Math.Sign(reaction.MomentValue) * 0.010,
+                                reaction.MomentValue * cornerNodesScaleMax + Math.Sign(reaction.MomentValue) * 0.010,
                                 reaction.Moment,
                                 new Font("Tahoma", 9, System.Drawing.FontStyle.Bold),
                                 Color.Black, ContentAlignment.BottomCenter);
@@ -939,7 +939,7 @@ namespace TelvoZo.Egcobox.UI.Views
                         {
                             ReactionPointViewModel reaction = viewModel.SelectedLoadCombinationResult.MaxNegMoment;
                             TextOnly cornerLabel = new TextOnly(reaction.XValue * ScaleFactor, reaction.YValue * ScaleFactor,
-                                reaction.MomentValue * collornerNodesScaleMax - 0.010,
+                                reaction.MomentValue * cornerNodesScaleMax - 0.010,
                                 reaction.Moment,
                                 new Font("Tahoma", 9, System.Drawing.FontStyle.Bold),
                                 Color.Black, ContentAlignment.BottomCenter);
@@ -950,7 +950,7 @@ namespace TelvoZo.Egcobox.UI.Views
                         {
                             ReactionPointViewModel reaction = viewModel.SelectedLoadCombinationResult.MaxPosMoment;
                             TextOnly cornerLabel = new TextOnly(reaction.XValue * ScaleFactor, reaction.YValue * ScaleFactor,
-                                reaction.MomentValue * collornerNodesScaleMax + 0.010,
+                                reaction.MomentValue * cornerNodesScaleMax + 0.010,
                                 reaction.Moment,
                                 new Font("Tahoma", 9, System.Drawing.FontStyle.Bold),
                                 Color.Black, ContentAlignment.BottomCenter);
@@ -1169,12 +1169,12 @@ namespace TelvoZo.Egcobox.UI.Views
             for (int i = 0; i < balconyPlate.Outline.Count; i++)
             {
                 List<Point> subPoints = new List<Point>();
-                Node p1 = (Node)balconyPlate.Outline[i];
+                Node p1 = balconyPlate.Outline[i];
                 // p2 is the previous outline node, and index 0 wraps to the last one, so one wall
                 // is built for every side including the closing side. Each wall runs from z = 0
                 // down to each node's own thickness, so it slopes when the two nodes differ in
                 // thickness.
-                Node p2 = (Node)(i == 0 ? balconyPlate.Outline[balconyPlate.Outline.Count - 1] : balconyPlate.Outline[i - 1]);
+                Node p2 = i == 0 ? balconyPlate.Outline[balconyPlate.Outline.Count - 1] : balconyPlate.Outline[i - 1];
                 subPoints.Add(new Point(p1.X * ScaleFactor, p1.Y * ScaleFactor, 0));
                 subPoints.Add(new Point(p2.X * ScaleFactor, p2.Y * ScaleFactor, 0));
                 subPoints.Add(new Point(p2.X * ScaleFactor, p2.Y * ScaleFactor, -1 * p2.Thickness * ScaleFactor));
@@ -1983,7 +1983,7 @@ namespace TelvoZo.Egcobox.UI.Views
 
                         // The preview box uses the thicker of the edge's two end nodes as its
                         // height, the full edge length, and Normal insulation width.
-                        var h = ((Node)selectedEdge.StartPoint).Thickness > ((Node)selectedEdge.EndPoint).Thickness ? ((Node)selectedEdge.StartPoint).Thickness * ScaleFactor : ((Node)selectedEdge.EndPoint).Thickness * ScaleFactor;
+                        var h = selectedEdge.StartPoint.Thickness > selectedEdge.EndPoint.Thickness ? selectedEdge.StartPoint.Thickness * ScaleFactor : selectedEdge.EndPoint.Thickness * ScaleFactor;
                         var w_outer = EgcoboxElement.JointWidthToValue(InsulationThickness.Normal) * ScaleFactor;
 
                         actionIntermediateEntity = this.CreateEgcoboxConnectionEntity(p1, p2, v, h, w_outer, false).First();
@@ -2028,7 +2028,7 @@ namespace TelvoZo.Egcobox.UI.Views
 
                         Vector edgeVector = new Vector(p1, p2);
                         Point center = new Point(p1.X + 0.5 * edgeVector.X, p1.Y + 0.5 * edgeVector.Y);
-                        RectangularRegion rect = new RectangularRegion(edgeVector.Length, DeflectionScaleFactor);
+                        RectangularRegion rect = new RectangularRegion(edgeVector.Length, 0.1);
                         // Centres the 0.1 m strip across its width (-0.05). After the rotation it
                         // is moved 0.05 m along the inward normal, so it spans from the edge line
                         // to 0.1 m inside the plate, lifted 1 mm.
