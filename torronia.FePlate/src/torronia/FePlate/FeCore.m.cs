@@ -343,8 +343,8 @@ namespace torronia.FePlate
     private unsafe static void PODJELA(double* xx, double* yy, double* xn, double* yn, double* r, System.Int32* nlp, System.Int32* np, System.Int32* ncon, System.Int32* novel, System.Int32* imel)
     {
       // Splits an element cut by a line into connectivity groups in ncon. Entries 0, 2, 4, 6 form
-      // the first group and 1, 3, 5, 7 the second; novel returns how many groups are filled. Corner references stay in 2 to 5, and 6 and 7 are the two cut
-      // points.
+      // the first group and 1, 3, 5, 7 the second; novel returns how many groups are filled. Corner
+      // references stay in 2 to 5, and 6 and 7 are the two cut points.
       System.Int32 i;
       System.Int32 i1;
       System.Int32 ip;
